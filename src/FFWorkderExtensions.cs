@@ -1,4 +1,5 @@
 using CALTAVIA.Event;
+using CALTAVIA.Worker;
 using CALTAVIA.Worker.Yield;
 
 /// <summary>

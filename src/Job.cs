@@ -110,9 +110,11 @@ namespace CALTAVIA.Worker
                 //处理当前yield指令
                 if (mCurrYield.IsNotNull())
                 {
+                    bool finished;
                     try
                     {
                         mCurrYield.OnFrame(this, worker);
+                        finished = mCurrYield.Finished;
                     }
                     catch (Exception innerE)
                     {
@@ -120,7 +122,7 @@ namespace CALTAVIA.Worker
                         FinishJob();
                         return;
                     }
-                    if (mCurrYield.Finished == false)
+                    if (finished == false)
                     {
                         return;
                     }

@@ -1,10 +1,12 @@
-using CALTAVIA.Event;
+using CALTAVIA.Common;
 using CALTAVIA.Worker.Yield;
 using System;
 using System.Collections.Generic;
 
 namespace CALTAVIA.Worker
 {
+    using CALTAVIA.Event;
+
     public static class Jobs
     {
         /// <summary>

@@ -76,10 +76,18 @@ namespace CALTAVIA.Worker
             }
         }
 
+        /// <summary>
+        /// The thread is stopped, and a frame in progress waited for, before the worker is
+        /// disposed; called from the worker's own thread, it does not wait for itself.
+        /// </summary>
         public override void Dispose()
         {
-            base.Dispose();
             this.mRunning = false;
+            if (this.Inited && Thread.CurrentThread != mThread)
+            {
+                mThread.Join();
+            }
+            base.Dispose();
             this.mThread = null;
         }
 
@@ -96,6 +104,8 @@ namespace CALTAVIA.Worker
                 Monitor.Enter(mJobQueue);
                 try
                 {
+                    // Marked received here, so a job waiting for it does not start it elsewhere.
+                    job.OnReceived(this.Worker);
                     mJobQueue.Enqueue(job);
                 }
                 finally

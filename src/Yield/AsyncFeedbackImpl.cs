@@ -216,11 +216,18 @@ namespace CALTAVIA.Worker.Yield
             }
         }
 
+        /// <summary>
+        /// Passed on to each target, so waits that count frames or start jobs advance.
+        /// </summary>
         void Yieldable.OnFrame(Job job, Worker worker)
-        { }
+        {
+            mTargets.Stream().ForEach(i => i.OnFrame(job, worker));
+        }
 
         void Yieldable.OnYield(Job job, Worker worker)
-        { }
+        {
+            mTargets.Stream().ForEach(i => i.OnYield(job, worker));
+        }
 
         /// <summary>
         /// 等待所有结束

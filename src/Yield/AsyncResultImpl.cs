@@ -16,12 +16,11 @@ namespace CALTAVIA.Worker.Yield
         }
 
         /// <summary>
-        /// Hands the result over once: later takes return null, which fails the cast when T is a
-        /// value type.
+        /// Hands the result over once: later takes read the cleared store as default(T), like Result.
         /// </summary>
         T AsyncResult<T>.TakeResult()
         {
-            T ret = (T)mResult;
+            T ret = Result;
             mResult = null;
             return ret;
         }

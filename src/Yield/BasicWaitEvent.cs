@@ -1,7 +1,7 @@
-using CALTAVIA.Event;
-
 namespace CALTAVIA.Worker.Yield
 {
+    using CALTAVIA.Event;
+
     /// <summary>
     /// Base for waits that finish on the first firing of an event; the handler is added in the
     /// constructor, so firings before the yield count too.

@@ -52,12 +52,13 @@ namespace CALTAVIA.Worker.Yield
 
         void Yieldable.OnFrame(Job job, Worker worker)
         {
-            // do nothing
+            // Passed on to each target, so waits that count frames or start jobs advance.
+            mTargets.Stream().ForEach(i => i.OnFrame(job, worker));
         }
 
         void Yieldable.OnYield(Job job, Worker worker)
         {
-            // do nothing
+            mTargets.Stream().ForEach(i => i.OnYield(job, worker));
         }
 
         public static WaitAll operator &(WaitOne a, WaitOne b)

@@ -1,0 +1,15 @@
+using System.Diagnostics;
+
+namespace CALTAVIA.Common
+{
+    public static class CommonUtils
+    {
+        /// <summary>
+        /// A new stopwatch that is not yet started.
+        /// </summary>
+        public static Stopwatch NewWatch()
+        {
+            return new Stopwatch();
+        }
+    }
+}
