@@ -222,11 +222,13 @@ namespace CALTAVIA.Worker
 
         private void DoCancel()
         {
-            if (mCurrYield.IsNotNull())
+            // Read once, as the worker's thread may clear it meanwhile.
+            var curr = mCurrYield;
+            if (curr.IsNotNull())
             {
-                if (mCurrYield.Finished == false)
+                if (curr.Finished == false)
                 {
-                    mCurrYield.Cancel();
+                    curr.Cancel();
                 }
             }
         }

@@ -135,6 +135,11 @@ namespace CALTAVIA.Worker
         {
             lock (syncRoot)
             {
+                // A center never initialised, or already disposed, has nothing to stop.
+                if (driverDic == null)
+                {
+                    return;
+                }
                 defaultDriverName = null;
                 foreach (WorkerDriver driver in driverDic.Values)
                 {

@@ -59,7 +59,7 @@ namespace CALTAVIA.Worker
 
         /// <summary>
         /// Runs each live job once per frame and removes finished or null entries as it goes; idx
-        /// advances only when nothing is removed.
+        /// advances only when nothing is removed. A job that disposes the worker ends the frame.
         /// </summary>
         internal void OnFrame()
         {
@@ -69,7 +69,7 @@ namespace CALTAVIA.Worker
             }
 
             var idx = 0;
-            while (idx < mJobs.Count)
+            while (mJobs.IsNotNull() && idx < mJobs.Count)
             {
                 var job = mJobs[idx];
                 if (job.IsNull() || job.Finished)
@@ -94,7 +94,7 @@ namespace CALTAVIA.Worker
         public bool Equals(Worker other)
         {
             // Workers are equal by ID alone, with the ID coming from IDs.NewID.
-            return other.ID == ID;
+            return other.IsNotNull() && other.ID == ID;
         }
     }
 }

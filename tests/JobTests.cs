@@ -433,5 +433,20 @@ public class JobTests : IDisposable
             Assert.Equal(stepped, Volatile.Read(ref steps));
             JobCenter.Ins.Init(new ThreadWorkerDriver("main", 1), new ThreadWorkerDriver("bg", 1));
         }
+
+        // Disposed by a job on the worker's own thread, the frame ends there.
+        IEnumerator<Yieldable> Stop()
+        {
+            yield return null;
+            JobCenter.Ins.Dispose();
+            mDone.Set();
+        }
+        JobCenter.Ins.RunJob(Stop(), "main");
+        JobCenter.Ins.RunJob(Busy(), "main");
+        Finish();
+        var last = Volatile.Read(ref steps);
+        Thread.Sleep(20);
+        Assert.Equal(last, Volatile.Read(ref steps));
+        JobCenter.Ins.Init(new ThreadWorkerDriver("main", 1), new ThreadWorkerDriver("bg", 1));
     }
 }
