@@ -6,7 +6,7 @@ using CALTAVIA.Worker.Yield;
 /// Fluent forms of the Jobs combinators, so any Yieldable can be chained as a.And(b).Or(c) inside a
 /// job's iterator.
 /// </summary>
-public static class FFWorkderExtensions
+public static class FFWorkerExtensions
 {
     public static Yieldable And(this Yieldable self, Yieldable target) 
     {
