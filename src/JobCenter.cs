@@ -68,15 +68,15 @@ namespace CALTAVIA.Worker
             }
         }
 
-        private WorkerDriver InitDriver(WorkerDriver dirver)
+        private WorkerDriver InitDriver(WorkerDriver driver)
         {
             // A driver that is already initialised keeps its own worker.
-            if (dirver.Inited == false)
+            if (driver.Inited == false)
             {
-                var worker = CALTAVIA.Worker.Worker.Create(dirver.Name);
-                dirver.Init(worker);
+                var worker = CALTAVIA.Worker.Worker.Create(driver.Name);
+                driver.Init(worker);
             }
-            return dirver;
+            return driver;
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace CALTAVIA.Worker.Yield
     {
         uint totalFrames;
         uint currFrames;
-        bool caneled;
+        bool canceled;
 
         bool Yieldable.FinishJob { get { return false; } }
 
@@ -16,18 +16,18 @@ namespace CALTAVIA.Worker.Yield
         {
             get
             {
-                if (caneled) return true;
+                if (canceled) return true;
                 return currFrames >= totalFrames;
             }
         }
 
-        bool Common.Cancelable.Canceled { get { return caneled; } }
+        bool Common.Cancelable.Canceled { get { return canceled; } }
 
         public WaitFrames(uint frames)
         {
             totalFrames = frames;
             currFrames = 0;
-            caneled = false;
+            canceled = false;
         }
 
         void Yieldable.OnYield(Job job, Worker worker)
@@ -43,7 +43,7 @@ namespace CALTAVIA.Worker.Yield
 
         void Common.Cancelable.Cancel()
         {
-            caneled = true;
+            canceled = true;
         }
 
         public static WaitAll operator &(WaitFrames a, WaitFrames b)

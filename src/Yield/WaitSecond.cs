@@ -49,7 +49,7 @@ namespace CALTAVIA.Worker.Yield
 
         void Yieldable.OnFrame(Job job, Worker worker)
         {
-            // do nonthing
+            // do nothing
         }
 
         void Common.Cancelable.Cancel()
