@@ -63,7 +63,7 @@ namespace CALTAVIA.Worker
         /// 等待一段时间
         /// </summary>
         /// <param name="second"></param>
-        /// <param name="useTimeScale">true:使用Time.timeScale计时</param>
+        /// <param name="useTimeScale">true:使用TimeScale.Value计时</param>
         /// <returns></returns>
         public static WaitSecond WaitSecond(float second, bool useTimeScale = true)
         {

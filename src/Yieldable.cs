@@ -9,7 +9,7 @@ namespace CALTAVIA.Worker
     /// 每种需要实现的Worker任务应该实现此接口;
     ///
     /// 并且应该提供工厂方法,最好返回Job对象的使用包装类型，使调用者
-    /// 不用显式使用RunJob，WaitAll，WaitAny等方法，看起来更自然。
+    /// 不用显式使用RunJob，WaitAll，WaitOne等方法，看起来更自然。
     /// </summary>
     public interface Yieldable : Cancelable
     {
