@@ -439,9 +439,8 @@ public class JobTests : IDisposable
         {
             yield return null;
             JobCenter.Ins.Dispose();
-            mDone.Set();
         }
-        JobCenter.Ins.RunJob(Stop(), "main");
+        Start(Stop(), "main");
         JobCenter.Ins.RunJob(Busy(), "main");
         Finish();
         var last = Volatile.Read(ref steps);
